@@ -56,7 +56,7 @@ namespace QuavoVel
 			string currentPath = executingFileInfo.Directory.ToString();
 			// The configuration file is read from the executable's folder, not the working
 			// directory, so the tool works when launched from elsewhere.
-			configurationPath = currentPath + @"\EPBatchFacility.xml";
+			configurationPath = Path.Combine(currentPath, "EPBatchFacility.xml");
 		}
 
 		#endregion
