@@ -14,15 +14,15 @@ namespace QuavoVel.Tests
 		#region Private Methods
 
 		/// <summary>
-		/// Sets the rows of cube sales, beside flagged rows of another cube that must not count.
+		/// Sets the rows of cube sales, current time 202401 in foundation, beside flagged rows of another cube that must not count.
 		/// </summary>
-		static void SetRows(string factsUpdated, string membsAdded, string foundationTime, string quartzTime)
+		static void SetRows(string factsUpdated, string membsAdded, string quartzTime)
 		{
 			Execute("foundation", "Foundation1",
 				"DELETE FROM PF_SYS_CUBEMEASSTATUS; DELETE FROM PF_SYS_CUBESTATUS; DELETE FROM PF_MD_DIMLEVEL;" +
 				"INSERT INTO PF_SYS_CUBEMEASSTATUS VALUES ('sales', @p1), ('other', 'Y');" +
 				"INSERT INTO PF_SYS_CUBESTATUS VALUES ('sales', 'N', 'N', @p2), ('other', 'Y', 'Y', 'Y');" +
-				"INSERT INTO PF_MD_DIMLEVEL VALUES (@p3)", factsUpdated, membsAdded, foundationTime);
+				"INSERT INTO PF_MD_DIMLEVEL VALUES ('202401')", factsUpdated, membsAdded);
 			Execute("quartz", "Quartz1", "DELETE FROM AT_AU_TMCUR; INSERT INTO AT_AU_TMCUR VALUES (@p1)", quartzTime);
 		}
 
@@ -52,8 +52,6 @@ namespace QuavoVel.Tests
 			Assert.Equal(returnCode & 0xFF, process.ExitCode);
 		}
 
-		static void CheckSales(string line, int returnCode) => Check(line, returnCode, "foundation", "quartz", "localhost/epdb", "sales");
-
 		#endregion
 
 		#region Tests
@@ -62,32 +60,19 @@ namespace QuavoVel.Tests
 		public void WrongArgumentCountPrintsUsage() =>
 			Check("Usage: [foundation user] [quartz user] [data source] [cube name]", -9002, "foundation", "quartz", "localhost/epdb");
 
-		[Fact]
-		public void InSyncWhenQuartzTimeMatches()
+		/// <summary>
+		/// One case per outcome for cube sales: in sync, as the T-prefixed Quartz time matches the foundation
+		/// one; facts flag; a structure flag, which implies data; a Quartz time missing from the foundation's.
+		/// </summary>
+		[Theory]
+		[InlineData("N", "N", "T202401", "Quartz Cube structure and data is in sync [sales]", 9000)]
+		[InlineData("Y", "N", "T202401", "Data sync is pending [sales]", 9003)]
+		[InlineData("N", "Y", "T202401", "Both structure and data syncs are pending [sales]", 9001)]
+		[InlineData("N", "N", "T202402", "Structure sync is pending [sales]", 9002)]
+		public void SalesStatus(string factsUpdated, string membsAdded, string quartzTime, string line, int returnCode)
 		{
-			SetRows("N", "N", "202401", "T202401");
-			CheckSales("Quartz Cube structure and data is in sync [sales]", 9000);
-		}
-
-		[Fact]
-		public void FactsFlagMeansDataPending()
-		{
-			SetRows("Y", "N", "202401", "T202401");
-			CheckSales("Data sync is pending [sales]", 9003);
-		}
-
-		[Fact]
-		public void StructureFlagMeansBothPending()
-		{
-			SetRows("N", "Y", "202401", "T202401");
-			CheckSales("Both structure and data syncs are pending [sales]", 9001);
-		}
-
-		[Fact]
-		public void QuartzTimeMissingFromFoundationMeansStructurePending()
-		{
-			SetRows("N", "N", "202401", "T202402");
-			CheckSales("Structure sync is pending [sales]", 9002);
+			SetRows(factsUpdated, membsAdded, quartzTime);
+			Check(line, returnCode, "foundation", "quartz", "localhost/epdb", "sales");
 		}
 
 		[Fact]
