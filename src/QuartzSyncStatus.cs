@@ -219,8 +219,8 @@ namespace QuavoVel
 			{
 				try
 				{
-					QuartzSyncStatus epOb = new QuartzSyncStatus(args);
-					returnCode = epOb.GetStatus();
+					QuartzSyncStatus syncStatus = new QuartzSyncStatus(args);
+					returnCode = syncStatus.GetStatus();
 				}
 				catch (Exception e)
 				{
