@@ -192,14 +192,9 @@ namespace QuavoVel
 
 		static bool ArgsValid(string[] args)
 		{
-			bool argsValid = false;
-
 			// Exactly four arguments are required: foundation user, quartz user, data source and
 			// cube name.
-			if (args.Length == 4)
-				argsValid = true;
-
-			return argsValid;
+			return args.Length == 4;
 		}
 
 		#endregion
